@@ -13,7 +13,7 @@ namespace Subassembly
         private static MethodInfo _GetOutputParametersMethod = null;
 
         /// <summary>
-        /// Runs once per AppDomain, before first use; an exception here (read or compile failure)
+        /// Runs once per AppDomain, before first use; an exception here (read, compile or load failure)
         /// surfaces as TypeInitializationException and the type stays unusable.
         /// </summary>
         static RStO12_Tafel_1_Zeile_1_V2020_1()
@@ -84,8 +84,7 @@ namespace Subassembly
 
         private static void InitializeMethods(string dllFile)
         {
-            // Any load failure is swallowed, leaving the method fields null, so the later calls
-            // throw NullReferenceException instead.
+            // A load failure is rethrown with its cause, so the type fails to initialize.
             try
             {
                 Assembly proxyAS = Assembly.LoadFrom(dllFile);
@@ -98,8 +97,9 @@ namespace Subassembly
                 _GetOutputParametersMethod = modelItemType.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(modelItemType);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new ApplicationException("Failed to load proxy assembly!", ex);
             }
         }
 
@@ -116,7 +116,7 @@ namespace Subassembly
 
                 if (results.Errors.HasErrors)
                 {
-                    throw new ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(results.Errors)));
                 }
             }
         }

@@ -94,7 +94,7 @@ namespace Tests
             File.WriteAllText(TemplatePath, Template.Replace("namespace ", "namespace Other."));
             var mismatched = Run();
             Assert.NotEqual(0, mismatched.ExitCode);
-            Assert.Contains("NullReferenceException", mismatched.Output);
+            Assert.Contains("Failed to load proxy assembly!", mismatched.Output);
         }
     }
 }
