@@ -64,10 +64,7 @@ namespace Subassembly
                 proxyCode_Subassembly = proxyCode_Subassembly.Replace("%XamlFileName_Proxy%", "2c55732cf4884d61a278d7a004c73aef");
                 proxyCode_Subassembly = proxyCode_Subassembly.Replace("%Version_Proxy%", "13.0.1361.0");
 
-                string assemblyDLLFile1 = "System.Windows.Forms.dll";
-                string assemblyDLLFile2 = "Microsoft.CSharp.dll";
-                string assemblyDLLFile3 = "System.dll";
-                var assemblyDLLFiles = new string[3] { assemblyDLLFile1, assemblyDLLFile2, assemblyDLLFile3 };
+                var assemblyDLLFiles = new string[] { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 
                 // The old file is removed first so a failed compile leaves no stale library
                 // behind; deletion throws if the file is locked by a loaded copy.
