@@ -84,10 +84,10 @@ namespace Subassembly
             // A load failure is rethrown with its cause, so the type fails to initialize.
             try
             {
-                Assembly proxyAS = Assembly.LoadFrom(dllFile);
+                Assembly proxyAssembly = Assembly.LoadFrom(dllFile);
                 // The name must match the class the template produces after substitution; true
                 // makes a missing type throw into the catch.
-                Type modelItemType = proxyAS.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_1_Zeile_1_V2020_1", true);
+                Type modelItemType = proxyAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_1_Zeile_1_V2020_1", true);
                 _DrawMethod = modelItemType.GetMethod("Draw");
                 _GetLogicalNamesMethod = modelItemType.GetMethod("GetLogicalNames");
                 _GetInputParametersMethod = modelItemType.GetMethod("GetInputParameters");
